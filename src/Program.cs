@@ -259,7 +259,7 @@ namespace ConsoleApp3
                     {
                         ParameterizedThreadStart ts2 = new ParameterizedThreadStart(Calculate);
                         Thread myThread3 = new Thread(ts2);
-                        myThread3.Start(i);//设置线程循环
+                        myThread3.Start(key[i]);//设置线程循环
                         // The pause between thread starts spaces out the requests. If ThreadTime
                         // is missing from the config, Convert.ToInt32(null) gives 0 and there is
                         // no pause.
@@ -275,17 +275,18 @@ namespace ConsoleApp3
         }
 
 
-        public static void Calculate(object i)
+        public static void Calculate(object domain)
         {
+            string ym = (string)domain;
             // All threads write to the same row, so the status line shows whichever name started
             // most recently.
             Console.SetCursorPosition(0, editInfo);
-            Console.Write("-----正在查找域名：" + key[Convert.ToInt32(i)] + "中-----");
+            Console.Write("-----正在查找域名：" + ym + "中-----");
 
-            string apiurl = "https://qcwss.cloud.tencent.com/domain/ajax/newdomain?action=CheckDomainAvailable&from=domain_buy&csrfCode=YOUR_CSRF_CODE&uin=YOUR_UIN&_=1602572499053&mc_gtk=YOUR_CSRF_CODE";
+            string apiurl = ConfigurationManager.AppSettings["ApiUrl"];
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("action", "CheckDomainAvailable");
-            dic.Add("DomainName", key[Convert.ToInt32(i)]);
+            dic.Add("DomainName", ym);
             dic.Add("Period", "1");
             dic.Add("RequestFrom", "buy");
             dic.Add("sys_type", "1");
@@ -297,11 +298,11 @@ namespace ConsoleApp3
             if (obj.result.Available)
             {
                 //可以注册
-                if (!Directory.Exists(Environment.CurrentDirectory + "/cz/" + key[Convert.ToInt32(i)]))
+                if (!Directory.Exists(Environment.CurrentDirectory + "/cz/" + ym))
                 {
-                    Directory.CreateDirectory(Environment.CurrentDirectory + "/cz/" + key[Convert.ToInt32(i)]);
+                    Directory.CreateDirectory(Environment.CurrentDirectory + "/cz/" + ym);
                 }
-                Console.WriteLine(key[Convert.ToInt32(i)] + "可以注册,第一年价格：" + obj.result.RealPrice);
+                Console.WriteLine(ym + "可以注册,第一年价格：" + obj.result.RealPrice);
                 editInfo += 1;
             }
             else if (obj.result.Error != null)
@@ -323,7 +324,7 @@ namespace ConsoleApp3
             {
                 // The folder name is the full domain, suffix included. This is the same path the
                 // generator checks before adding a name.
-                Directory.CreateDirectory(Environment.CurrentDirectory + "/bcz/" + key[Convert.ToInt32(i)]);
+                Directory.CreateDirectory(Environment.CurrentDirectory + "/bcz/" + ym);
             }
         }
 
