@@ -109,7 +109,7 @@ namespace ConsoleApp3.Tests
         {
             Run("new\n4\n11\n");
             Assert.Contains("错误，请重试", output);
-            Assert.False(Directory.Exists(Path.Combine(dir, "cz")) || Directory.Exists(Path.Combine(dir, "bcz")));
+            Assert.Empty(Folders("cz").Concat(Folders("bcz")));
         }
 
         [Fact]
@@ -118,7 +118,7 @@ namespace ConsoleApp3.Tests
             Run("bnew\n4\n1\n");
             Assert.Contains("查找完毕", output);
             Assert.DoesNotContain("后缀中", output);
-            Assert.False(Directory.Exists(Path.Combine(dir, "cz")) || Directory.Exists(Path.Combine(dir, "bcz")));
+            Assert.Empty(Folders("cz").Concat(Folders("bcz")));
         }
 
         [Fact]
