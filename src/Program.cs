@@ -27,6 +27,7 @@ namespace ConsoleApp3
         static StreamWriter sw1;
         static string czym = string.Empty;
         static string bczym = string.Empty;
+        static object consoleLock = new object();
         static void Main(string[] args)
         {
             Console.WriteLine("----------欢迎使用域名扫描【by：TelroRix】----------");
@@ -93,6 +94,7 @@ namespace ConsoleApp3
                     return;
             }
             string filestr = string.Empty;
+            List<Thread> threads = new List<Thread>();
             // A four-character word is added as it is, with no suffix. In that case no lookup
             // thread is started.
             if (keyname.Length == 4)
@@ -260,12 +262,18 @@ namespace ConsoleApp3
                         ParameterizedThreadStart ts2 = new ParameterizedThreadStart(Calculate);
                         Thread myThread3 = new Thread(ts2);
                         myThread3.Start(key[i]);//设置线程循环
+                        threads.Add(myThread3);
                         // The pause between thread starts spaces out the requests. If ThreadTime
                         // is missing from the config, Convert.ToInt32(null) gives 0 and there is
                         // no pause.
                         Thread.Sleep(TTime);
                     }
                 }
+            }
+            //等待所有线程查找完毕
+            foreach (Thread thread in threads)
+            {
+                thread.Join();
             }
            
             Console.SetCursorPosition(0, editInfo);
@@ -280,8 +288,11 @@ namespace ConsoleApp3
             string ym = (string)domain;
             // All threads write to the same row, so the status line shows whichever name started
             // most recently.
-            Console.SetCursorPosition(0, editInfo);
-            Console.Write("-----正在查找域名：" + ym + "中-----");
+            lock (consoleLock)
+            {
+                Console.SetCursorPosition(0, editInfo);
+                Console.Write("-----正在查找域名：" + ym + "中-----");
+            }
 
             string apiurl = ConfigurationManager.AppSettings["ApiUrl"];
             Dictionary<string, string> dic = new Dictionary<string, string>();
@@ -290,8 +301,21 @@ namespace ConsoleApp3
             dic.Add("Period", "1");
             dic.Add("RequestFrom", "buy");
             dic.Add("sys_type", "1");
-            string responce = Post(apiurl, dic);
-            apimodel obj = Newtonsoft.Json.JsonConvert.DeserializeObject<apimodel>(responce);
+            apimodel obj = null;
+            try
+            {
+                string responce = Post(apiurl, dic);
+                obj = Newtonsoft.Json.JsonConvert.DeserializeObject<apimodel>(responce);
+            }
+            catch (Exception)
+            {
+            }
+            // A request that fails, or a reply with no result, prints 查询失败 and stores nothing.
+            if (obj == null || obj.result == null)
+            {
+                Console.WriteLine(ym + "查询失败");
+                return;
+            }
             // There are three outcomes. A free name gets a folder under cz. A reply with an Error
             // stores nothing, so the name is asked again next run. Any other reply means the name
             // is taken, and it gets a folder under bcz so later runs skip it.
@@ -302,8 +326,11 @@ namespace ConsoleApp3
                 {
                     Directory.CreateDirectory(Environment.CurrentDirectory + "/cz/" + ym);
                 }
-                Console.WriteLine(ym + "可以注册,第一年价格：" + obj.result.RealPrice);
-                editInfo += 1;
+                lock (consoleLock)
+                {
+                    Console.WriteLine(ym + "可以注册,第一年价格：" + obj.result.RealPrice);
+                    editInfo += 1;
+                }
             }
             else if (obj.result.Error != null)
             {

@@ -77,14 +77,14 @@ namespace ConsoleApp3.Tests
         /// Runs a copy of the built program in a fresh folder, its ApiUrl pointed at the stand-in,
         /// and answers its prompts.
         /// </summary>
-        void Run(string answers, string threadTime = "100")
+        void Run(string answers, string threadTime = "100", int port = 0)
         {
             foreach (string file in Directory.GetFiles(Bin("src")))
             {
                 File.Copy(file, Path.Combine(program, Path.GetFileName(file)), true);
             }
             string config = Path.Combine(program, "Program.dll.config");
-            string text = Regex.Replace(File.ReadAllText(config), "[a-z]+://[^/]+/", "http://127.0.0.1:" + registrar.Port + "/");
+            string text = Regex.Replace(File.ReadAllText(config), "[a-z]+://[^/]+/", "http://127.0.0.1:" + (port == 0 ? registrar.Port : port) + "/");
             File.WriteAllText(config, Regex.Replace(text, "(\"ThreadTime\" value=\")\\d+", "${1}" + threadTime));
             ProcessStartInfo start = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardInput = true, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
             start.ArgumentList.Add(Path.Combine(program, "Program.dll"));
@@ -129,6 +129,17 @@ namespace ConsoleApp3.Tests
             Assert.Contains("new0.com", Folders("cz"));
             Assert.Contains("anew.com", Folders("bcz"));
             Assert.DoesNotContain("anew.com可以注册", output);
+        }
+
+        [Fact]
+        public void RegistrarNotAnsweringStoresNothing()
+        {
+            // 1号端口无人监听，每次查询都连不上
+            Run("new\n4\n1\n", "0", 1);
+            Assert.Equal(0, exitCode);
+            Assert.Contains("new0.com查询失败", output);
+            Assert.Contains("查找完毕", output);
+            Assert.Empty(Folders("cz").Concat(Folders("bcz")));
         }
 
         [Fact]
