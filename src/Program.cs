@@ -15,15 +15,15 @@ namespace ConsoleApp3
         static string keyname;
         static List<string> key = new List<string>();
         static string keylength = "4";
-        static string keyname1 = "1";
-        static List<string> keynamearr = new List<string>();
+        static string keysuffix = "1";
+        static List<string> keysuffixes = new List<string>();
         static StreamWriter sw;
         /// <summary>
         /// Console row where the status line and the final banner are written. It moves down one
         /// row for each free name printed, and for the extra prompt line in option 10.
         /// </summary>
-        static int editInfo = 8;//设置 控制台起始行数
-        static int TTime = Convert.ToInt32(ConfigurationManager.AppSettings["ThreadTime"]);
+        static int statusRow = 8;//设置 控制台起始行数
+        static int threadTime = Convert.ToInt32(ConfigurationManager.AppSettings["ThreadTime"]);
         static StreamWriter sw1;
         static string czym = string.Empty;
         static string bczym = string.Empty;
@@ -39,55 +39,55 @@ namespace ConsoleApp3
             Console.WriteLine("请输入域名的最大长度(最大为4)");
             keylength = Console.ReadLine();
             Console.WriteLine("请选择域名后缀：0全部,1.com,2.net,3.club,4.vip,5.top,6.xyz,7.icu,8.cn,9.net.cn,10:手动输入");
-            keyname1 = Console.ReadLine();
-            keynamearr = new List<string>();
-            switch (keyname1)
+            keysuffix = Console.ReadLine();
+            keysuffixes = new List<string>();
+            switch (keysuffix)
             {
                 case "1":
-                    keynamearr.Add(".com");
+                    keysuffixes.Add(".com");
                     break;
                 case "2":
-                    keynamearr.Add(".net");
+                    keysuffixes.Add(".net");
                     break;
                 case "3":
-                    keynamearr.Add(".club");
+                    keysuffixes.Add(".club");
                     break;
                 case "4":
-                    keynamearr.Add(".vip");
+                    keysuffixes.Add(".vip");
                     break;
                 case "5":
-                    keynamearr.Add(".top");
+                    keysuffixes.Add(".top");
                     break;
                 case "6":
-                    keynamearr.Add(".xyz");
+                    keysuffixes.Add(".xyz");
                     break;
                 case "7":
-                    keynamearr.Add(".icu");
+                    keysuffixes.Add(".icu");
                     break;
                 case "8":
-                    keynamearr.Add(".cn");
+                    keysuffixes.Add(".cn");
                     break;
                 case "9":
-                    keynamearr.Add(".net.cn");
+                    keysuffixes.Add(".net.cn");
                     break;
                 case "10":
                     Console.WriteLine("请输入域名后缀，带.");
-                    keyname1 = Console.ReadLine();
-                    keynamearr.Add(keyname1);
+                    keysuffix = Console.ReadLine();
+                    keysuffixes.Add(keysuffix);
                     // The extra prompt takes one more console line, so the status row moves down
                     // to match.
-                    editInfo++;
+                    statusRow++;
                     break;
                 case "0":
-                    keynamearr.Add(".com");
-                    keynamearr.Add(".net");
-                    keynamearr.Add(".club");
-                    keynamearr.Add(".vip");
-                    keynamearr.Add(".top");
-                    keynamearr.Add(".xyz");
-                    keynamearr.Add(".icu");
-                    keynamearr.Add(".cn");
-                    keynamearr.Add(".net.cn");
+                    keysuffixes.Add(".com");
+                    keysuffixes.Add(".net");
+                    keysuffixes.Add(".club");
+                    keysuffixes.Add(".vip");
+                    keysuffixes.Add(".top");
+                    keysuffixes.Add(".xyz");
+                    keysuffixes.Add(".icu");
+                    keysuffixes.Add(".cn");
+                    keysuffixes.Add(".net.cn");
                     break;
                 default:
                     Console.WriteLine("错误，请重试");
@@ -103,45 +103,45 @@ namespace ConsoleApp3
             }
             else
             {
-                int ii = 0;
+                int pass = 0;
                 // The pad width is the wanted total length minus the word's length. keylength must
                 // be a whole number or Convert.ToInt32 throws. Only widths 1 to 4 rebuild key. Any
                 // other width leaves key holding whatever it held before.
-                int copyinfo = Convert.ToInt32(keylength) - keyname.Length;
-                for (int k1 = 0; k1 < keynamearr.Count; k1++)
+                int padWidth = Convert.ToInt32(keylength) - keyname.Length;
+                for (int k1 = 0; k1 < keysuffixes.Count; k1++)
                 {
-                    ii = 0;
-                    switch (copyinfo)
+                    pass = 0;
+                    switch (padWidth)
                     {
                         case 1://补1位，即anew.com or newa.com
                             key = new List<string>();
                             for (int i = 0; i < constant.Count; i++)
                             {
-                                if (ii == 0)
+                                if (pass == 0)
                                 {
-                                    // Case 1 walks the 36 characters twice: with ii at 0 each one
-                                    // goes before the word, and with ii at 1 after it. Any name
+                                    // Case 1 walks the 36 characters twice: with pass at 0 each one
+                                    // goes before the word, and with pass at 1 after it. Any name
                                     // that already has a folder under bcz is skipped, so names
                                     // found taken on an earlier run are not asked again.
-                                    if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + constant[i] + keyname + keynamearr[k1]))
+                                    if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + constant[i] + keyname + keysuffixes[k1]))
                                     {
-                                        key.Add(constant[i] + keyname + keynamearr[k1]);
+                                        key.Add(constant[i] + keyname + keysuffixes[k1]);
                                     }
                                 }
                                 else
                                 {
-                                    if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + keyname + constant[i] + keynamearr[k1]))
+                                    if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + keyname + constant[i] + keysuffixes[k1]))
                                     {
-                                        key.Add(keyname + constant[i] + keynamearr[k1]);
+                                        key.Add(keyname + constant[i] + keysuffixes[k1]);
                                     }
                                 }
-                                // At the last character of the prefix pass, i is set to -1 and ii
+                                // At the last character of the prefix pass, i is set to -1 and pass
                                 // to 1. The loop's own i++ then restarts it at 0 for the suffix
                                 // pass. For "new" this gives 36 + 36 = 72 candidates per suffix.
-                                if (i == constant.Count - 1 && ii == 0)
+                                if (i == constant.Count - 1 && pass == 0)
                                 {
                                     i = -1;
-                                    ii = 1;
+                                    pass = 1;
                                 }
 
                             }
@@ -150,32 +150,32 @@ namespace ConsoleApp3
                             key = new List<string>();
                             for (int i = 0; i < constant.Count; i++)
                             {
-                                // ii is reset for every i, so each first character gets its own
+                                // pass is reset for every i, so each first character gets its own
                                 // prefix pass and then its own suffix pass over j. That makes 36 ×
                                 // (36 + 36) = 2592 names per suffix.
-                                ii = 0;
+                                pass = 0;
                                 for (int j = 0; j < constant.Count; j++)
                                 {
-                                    if (ii == 0)
+                                    if (pass == 0)
                                     {
-                                        if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + constant[i] + constant[j] + keyname + keynamearr[k1]))
+                                        if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + constant[i] + constant[j] + keyname + keysuffixes[k1]))
                                         {
-                                            key.Add(constant[i] + constant[j] + keyname + keynamearr[k1]);
+                                            key.Add(constant[i] + constant[j] + keyname + keysuffixes[k1]);
                                         }
                                     }
                                     else
                                     {
-                                        if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + keyname + constant[i] + constant[j] + keynamearr[k1]))
+                                        if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + keyname + constant[i] + constant[j] + keysuffixes[k1]))
                                         {
-                                            key.Add(keyname + constant[i] + constant[j] + keynamearr[k1]);
+                                            key.Add(keyname + constant[i] + constant[j] + keysuffixes[k1]);
                                         }
                                     }
                                     // j is set to -1, not i, so only the inner loop is rerun, in
                                     // suffix position. The outer i carries on as normal.
-                                    if (j == constant.Count - 1 && ii == 0)
+                                    if (j == constant.Count - 1 && pass == 0)
                                     {
                                         j = -1;
-                                        ii = 1;
+                                        pass = 1;
                                     }
                                 }
                             }
@@ -188,18 +188,18 @@ namespace ConsoleApp3
                                 {
                                     for (int k = 0; k < constant.Count; k++)
                                     {
-                                        if (ii == 0)
+                                        if (pass == 0)
                                         {
-                                            if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + constant[i] + constant[j] + constant[k] + keyname + keynamearr[k1]))
+                                            if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + constant[i] + constant[j] + constant[k] + keyname + keysuffixes[k1]))
                                             {
-                                                key.Add(constant[i] + constant[j] + constant[k] + keyname + keynamearr[k1]);
+                                                key.Add(constant[i] + constant[j] + constant[k] + keyname + keysuffixes[k1]);
                                             }
                                         }
                                         else
                                         {
-                                            if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + keyname + constant[i] + constant[j] + constant[k] + keynamearr[k1]))
+                                            if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + keyname + constant[i] + constant[j] + constant[k] + keysuffixes[k1]))
                                             {
-                                                key.Add(keyname + constant[i] + constant[j] + constant[k] + keynamearr[k1]);
+                                                key.Add(keyname + constant[i] + constant[j] + constant[k] + keysuffixes[k1]);
                                             }
                                         }
                                         // This test fires only once, at the very last prefix name
@@ -207,10 +207,10 @@ namespace ConsoleApp3
                                         // i++ brings i back to 0, and the suffix pass runs all
                                         // three levels again. That gives 2 × 36³ = 93312 names per
                                         // suffix.
-                                        if (k == constant.Count - 1 && j == constant.Count - 1 && i == constant.Count - 1 && ii == 0)
+                                        if (k == constant.Count - 1 && j == constant.Count - 1 && i == constant.Count - 1 && pass == 0)
                                         {
                                             i = -1;
-                                            ii = 1;
+                                            pass = 1;
                                         }
                                     }
                                 }
@@ -226,27 +226,27 @@ namespace ConsoleApp3
                                     {
                                         for (int k2 = 0; k2 < constant.Count; k2++)
                                         {
-                                            if (ii == 0)
+                                            if (pass == 0)
                                             {
-                                                if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + constant[i] + constant[j] + constant[k] + constant[k2] + keyname + keynamearr[k1]))
+                                                if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + constant[i] + constant[j] + constant[k] + constant[k2] + keyname + keysuffixes[k1]))
                                                 {
-                                                    key.Add(constant[i] + constant[j] + constant[k] + constant[k2] + keyname + keynamearr[k1]);
+                                                    key.Add(constant[i] + constant[j] + constant[k] + constant[k2] + keyname + keysuffixes[k1]);
                                                 }
                                             }
                                             else
                                             {
-                                                if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + keyname + constant[i] + constant[j] + constant[k] + constant[k2] + keynamearr[k1]))
+                                                if (!Directory.Exists(Environment.CurrentDirectory + "/bcz/" + keyname + constant[i] + constant[j] + constant[k] + constant[k2] + keysuffixes[k1]))
                                                 {
-                                                    key.Add(keyname + constant[i] + constant[j] + constant[k] + constant[k2] + keynamearr[k1]);
+                                                    key.Add(keyname + constant[i] + constant[j] + constant[k] + constant[k2] + keysuffixes[k1]);
                                                 }
                                             }
                                             // This is the same restart as case 3, with four
                                             // levels: 2 × 36⁴ = 3,359,232 names per suffix, each
                                             // with a directory check first.
-                                            if (k == constant.Count - 1 && j == constant.Count - 1 && i == constant.Count - 1 && k2 == constant.Count - 1 && ii == 0)
+                                            if (k == constant.Count - 1 && j == constant.Count - 1 && i == constant.Count - 1 && k2 == constant.Count - 1 && pass == 0)
                                             {
                                                 i = -1;
-                                                ii = 1;
+                                                pass = 1;
                                             }
                                         }
                                     }
@@ -254,19 +254,19 @@ namespace ConsoleApp3
                             }
                             break;
                     }
-                    Console.WriteLine("查找" + keynamearr[k1] + "后缀中，查询到的会直接输出出来");
+                    Console.WriteLine("查找" + keysuffixes[k1] + "后缀中，查询到的会直接输出出来");
 
                     //多线程
                     for (int i = 0; i < key.Count; i++)
                     {
                         ParameterizedThreadStart ts2 = new ParameterizedThreadStart(Calculate);
-                        Thread myThread3 = new Thread(ts2);
-                        myThread3.Start(key[i]);//设置线程循环
-                        threads.Add(myThread3);
+                        Thread lookupThread = new Thread(ts2);
+                        lookupThread.Start(key[i]);//设置线程循环
+                        threads.Add(lookupThread);
                         // The pause between thread starts spaces out the requests. If ThreadTime
                         // is missing from the config, Convert.ToInt32(null) gives 0 and there is
                         // no pause.
-                        Thread.Sleep(TTime);
+                        Thread.Sleep(threadTime);
                     }
                 }
             }
@@ -276,7 +276,7 @@ namespace ConsoleApp3
                 thread.Join();
             }
            
-            Console.SetCursorPosition(0, editInfo);
+            Console.SetCursorPosition(0, statusRow);
             Console.Write("--------------------查找完毕--------------------");
             Console.WriteLine("");
             Console.ReadLine();
@@ -290,7 +290,7 @@ namespace ConsoleApp3
             // most recently.
             lock (consoleLock)
             {
-                Console.SetCursorPosition(0, editInfo);
+                Console.SetCursorPosition(0, statusRow);
                 Console.Write("-----正在查找域名：" + ym + "中-----");
             }
 
@@ -304,8 +304,8 @@ namespace ConsoleApp3
             apimodel obj = null;
             try
             {
-                string responce = Post(apiurl, dic);
-                obj = Newtonsoft.Json.JsonConvert.DeserializeObject<apimodel>(responce);
+                string response = Post(apiurl, dic);
+                obj = Newtonsoft.Json.JsonConvert.DeserializeObject<apimodel>(response);
             }
             catch (Exception)
             {
@@ -329,7 +329,7 @@ namespace ConsoleApp3
                 lock (consoleLock)
                 {
                     Console.WriteLine(ym + "可以注册,第一年价格：" + obj.result.RealPrice);
-                    editInfo += 1;
+                    statusRow += 1;
                 }
             }
             else if (obj.result.Error != null)
