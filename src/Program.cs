@@ -93,7 +93,6 @@ namespace ConsoleApp3
                     Console.WriteLine("错误，请重试");
                     return;
             }
-            string filestr = string.Empty;
             List<Thread> threads = new List<Thread>();
             // A four-character word is added as it is, with no suffix. In that case no lookup
             // thread is started.
@@ -259,8 +258,7 @@ namespace ConsoleApp3
                     //多线程
                     for (int i = 0; i < key.Count; i++)
                     {
-                        ParameterizedThreadStart ts2 = new ParameterizedThreadStart(Calculate);
-                        Thread lookupThread = new Thread(ts2);
+                        Thread lookupThread = new Thread(Calculate);
                         lookupThread.Start(key[i]);//设置线程循环
                         threads.Add(lookupThread);
                         // The pause between thread starts spaces out the requests. If ThreadTime
